@@ -36,20 +36,11 @@ namespace FT.GenericBL
                 }
             }
 
+            // The first column of the first row, or null.
             public object ExecuteScalar(string strSQL, ref int retStatus, ref string strRetMsg, params object[] values)
             {
-                try
-                {
-                    object objResult = CreateCommand(strSQL, values).ExecuteScalar();
-                    retStatus = 0;
-                    return objResult;
-                }
-                catch (Exception ex)
-                {
-                    retStatus = -1;
-                    strRetMsg = ex.Message;
-                    return null;
-                }
+                DataSet ds = ExecuteDataSet(strSQL, ref retStatus, ref strRetMsg, values);
+                return ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
             }
 
             public void CloseConnection()

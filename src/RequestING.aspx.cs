@@ -308,6 +308,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
             System.Uri ServiceURI = new System.Uri(objINGService.Url);
             ICredentials credentialCache = myNetworkCredential.GetCredential(ServiceURI, "Basic");
             this.objINGService.Credentials = credentialCache;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback -= new System.Net.Security.RemoteCertificateValidationCallback(customXertificateValidation);
             System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(customXertificateValidation);
             if (!String.IsNullOrEmpty(PGConfigManager.PG_PROXY_IP.Trim()))
             {
@@ -316,7 +317,8 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
                 LogWriter.WriteLog("RequestING.cs", "SetCredentials", "Proxy IP:" + PGConfigManager.PG_PROXY_IP + "Proxy UserName:" + PGConfigManager.PG_PROXY_USERNAME);
                 System.Uri uri = new System.Uri(objINGService.Url);
                 CredentialCache proxyCredentialCache = new CredentialCache();
-                proxyCredentialCache.Add(uri, "Basic", networkCredential);
+                proxyCredentialCache.Add(proxyObject.Address, "Basic", networkCredential);
+                proxyCredentialCache.Add(uri, "Basic", networkCredential); // Mono asks for a proxy's credentials under the service's URL
                 proxyObject.Credentials = proxyCredentialCache;
                 objINGService.Proxy = proxyObject;
             }
@@ -371,7 +373,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
     {
         df.CloseConnection();
         LogWriter.WriteLog(strPageName, strMethodName, strErrMsg, "PG");
-        Response.Redirect(strRedirectUrl, false);
+        Response.Redirect(strRedirectUrl);
     }
 
     private bool AddUpdateOTACDetails(int nFailureAttempts, string strTxnRefNo)
@@ -417,7 +419,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
         EnableDisableFields(true);
     }
 
-    private bool customXertificateValidation(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors error)
+    private static bool customXertificateValidation(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors error)
     {
         return error == SslPolicyErrors.None;
     }

@@ -308,8 +308,8 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
             System.Uri ServiceURI = new System.Uri(objINGService.Url);
             ICredentials credentialCache = myNetworkCredential.GetCredential(ServiceURI, "Basic");
             this.objINGService.Credentials = credentialCache;
-            System.Net.ServicePointManager.ServerCertificateValidationCallback -= new System.Net.Security.RemoteCertificateValidationCallback(customXertificateValidation);
-            System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(customXertificateValidation);
+            System.Net.ServicePointManager.ServerCertificateValidationCallback -= new System.Net.Security.RemoteCertificateValidationCallback(customCertificateValidation);
+            System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(customCertificateValidation);
             if (!String.IsNullOrEmpty(PGConfigManager.PG_PROXY_IP.Trim()))
             {
                 WebProxy proxyObject = new WebProxy(PGConfigManager.PG_PROXY_IP, Convert.ToInt32(PGConfigManager.PG_PROXY_PORT));
@@ -419,7 +419,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
         EnableDisableFields(true);
     }
 
-    private static bool customXertificateValidation(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors error)
+    private static bool customCertificateValidation(object sender, System.Security.Cryptography.X509Certificates.X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors error)
     {
         return error == SslPolicyErrors.None;
     }

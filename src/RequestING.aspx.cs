@@ -337,9 +337,9 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
         }
     }
 
-    private void EnableDisableFields(bool isDisabled)
+    private void EnableDisableFields(bool isEnabled)
     {
-        this.btnGenerateOTAC.Enabled = isDisabled;
+        this.btnGenerateOTAC.Enabled = isEnabled;
     }
 
     private string GetTransactionRefNo()

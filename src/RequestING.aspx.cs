@@ -83,7 +83,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
                 {
                     string strCustContent = PGConfigManager.PG_OTAC_DISCLAIMER;
                     custarea = (HtmlGenericControl)this.FindControl("CustArea12");                    
-                    custarea.InnerHtml = strCustContent.ToString();
+                    custarea.InnerHtml = strCustContent;
                 
                 }
 
@@ -134,8 +134,7 @@ public class PaymentGateway_RequestING : BasePage, System.Web.SessionState.IRequ
             objCreateOTAC.referenceNo = strReferenceNo;
 
             LogWriter.WriteLog("RequestING.aspx", "GenerateOTAC", "ApplicantId-" + objCreateOTAC.applicationId + " - Reference No-" + objCreateOTAC.referenceNo + " - TradingCustomerId-" + objCreateOTAC.tradingCustomerId, "PG");
-            INGService.CreateOTACNoResponse objCreateOTACResponse = new INGService.CreateOTACNoResponse();
-            objCreateOTACResponse = objINGService.CreateOTACNo(objCreateOTAC);
+            INGService.CreateOTACNoResponse objCreateOTACResponse = objINGService.CreateOTACNo(objCreateOTAC);
 
             if (objCreateOTACResponse != null)
             {
